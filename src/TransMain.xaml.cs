@@ -413,6 +413,7 @@ namespace EVMETOR.DataConverter.Views
             transHelper = new TransHelper();
             // The helper keeps a reference to this page.
             transHelper.transPage = this;
+            this.ViewModel = new DatabaseConfigModel();
 
             TransWorder = new System.ComponentModel.BackgroundWorker();
             TransWorder.WorkerReportsProgress = true;
