@@ -316,6 +316,19 @@ namespace EVMETOR.DataConverter.Views
 
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
+            // "品牌" and "商品" are always ticked or unticked together. Changing one sets the other to
+            // the same state.
+            if (((CheckBox)sender).Tag != null && (((CheckBox)sender).Tag.ToString() == "品牌" || ((CheckBox)sender).Tag.ToString() == "商品"))
+            {
+                foreach (CheckBox chk in this.DataTypePanel.Children)
+                {
+                    if (chk.Tag != null && (chk.Tag.ToString() == "品牌" || chk.Tag.ToString() == "商品"))
+                    {
+                        chk.IsChecked = ((CheckBox)sender).IsChecked; //跟随改变    
+                    }
+                }
+            }
+
             // Unticking any generated box clears the master box. Ticking one sets the master only
             // if every box in the panel is ticked.
             if (((CheckBox)sender).IsChecked == false)
@@ -336,19 +349,6 @@ namespace EVMETOR.DataConverter.Views
                     }
                 }
                 CheckBaseAll.IsChecked = allChecked;
-            }
-
-            // "品牌" and "商品" are always ticked or unticked together. Changing one sets the other to
-            // the same state.
-            if (((CheckBox)sender).Tag != null && (((CheckBox)sender).Tag.ToString() == "品牌" || ((CheckBox)sender).Tag.ToString() == "商品"))
-            {
-                foreach (CheckBox chk in this.DataTypePanel.Children)
-                {
-                    if (chk.Tag != null && (chk.Tag.ToString() == "品牌" || chk.Tag.ToString() == "商品"))
-                    {
-                        chk.IsChecked = ((CheckBox)sender).IsChecked; //跟随改变    
-                    }
-                }
             }
         }
 
