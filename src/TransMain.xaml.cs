@@ -467,11 +467,11 @@ namespace EVMETOR.DataConverter.Views
                 // With no list from the helper, the default list from DataType.GetTrasList(null)
                 // is shown. In that case the visibility and caption updates further down are
                 // skipped.
-                list = Enumerable.ToList<DataType>(DataType.GetTrasList(null).Values);
+                list = DataType.GetTrasList(null).Values.ToList();
             }
             else
             {
-                list = Enumerable.ToList<DataType>(transHelper.TrasDataTypeList.Values);
+                list = transHelper.TrasDataTypeList.Values.ToList();
             }
             DataTypePanel.Children.Clear();
             // After a rebuild the master box starts ticked. Individual boxes take their initial
