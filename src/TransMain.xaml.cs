@@ -64,7 +64,7 @@ namespace EVMETOR.DataConverter.Views
             }
 
             var dataRecovery = new DataRecoveryPage(transHelper) { Owner = this };
-            bool? result = dataRecovery.ShowDialog();
+            dataRecovery.ShowDialog();
         }
 
         private void SettingCommand_Executed(object sender, ExecutedRoutedEventArgs e)
