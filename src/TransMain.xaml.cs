@@ -498,7 +498,7 @@ namespace EVMETOR.DataConverter.Views
                 // A 4-character name gives padding 4 and is unchanged.
                 padding = 8 - dataType.Name.Length; 
                
-                CheckBox checkBox = new CheckBox() { Content = dataType.Name.PadRight(padding, char.Parse(" ")), Tag = dataType.Name, IsChecked = dataType.IsTrans, Margin = new Thickness(5, 2, 10, 2) };
+                CheckBox checkBox = new CheckBox() { Content = dataType.Name.PadRight(padding, ' '), Tag = dataType.Name, IsChecked = dataType.IsTrans, Margin = new Thickness(5, 2, 10, 2) };
 
                 checkBox.Click += new RoutedEventHandler(CheckBox_Click);
                 checkBox.FontSize = FontSize;
